@@ -77,7 +77,7 @@ namespace Try
         {
             // There is one log file per day, named with day-month-year, in a Log folder beside the
             // executable.
-            TextWriter tw = new StreamWriter(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log\\JSE-" + string.Format("{0:dd-MM-yyyy}", DateTime.Now) + ".log");
+            TextWriter tw = new StreamWriter(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log\\JSE-" + string.Format("{0:dd-MM-yyyy}", DateTime.Now) + ".log", true);
             try
             {
                 strLog = "[" + DateTime.Now + "] - " + strLog;

@@ -25,9 +25,9 @@ namespace TelriLia.Utilities
 
             if (newHeight <= 0) newHeight = image.Height;
 
-            // The new bitmap copies the source pixel format, so the output keeps the input's
-            // format.
-            Image newImage = new Bitmap(newWidth, newHeight, image.PixelFormat);
+            // The new bitmap takes a format that Graphics can draw on, whatever the source's (an
+            // indexed GIF or palette PNG has none).
+            Image newImage = new Bitmap(newWidth, newHeight);
             Graphics graph = Graphics.FromImage(newImage);
 
             graph.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -42,6 +42,8 @@ namespace TelriLia.Utilities
 
             // This saves over the file name passed in, replacing the source.
             newImage.Save(filename, format);
+            newImage.Save(imageStream, format);
+            imageStream.Position = 0;
 
             return imageStream;
         }
