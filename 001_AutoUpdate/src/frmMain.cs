@@ -314,7 +314,7 @@ namespace AutoUpdate
         {
             try
             {
-                Process[] retdd = Process.GetProcessesByName(ProcessName);
+                Process[] retdd = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(ProcessName));
                 foreach (Process proc in retdd)
                 {
                     proc.Kill();
