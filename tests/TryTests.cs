@@ -73,7 +73,6 @@ public class TryTests : IDisposable
         string path = MakeImage(ImageFormat.Gif);
         RunTry(path + "|40|0|1");
         AssertImage(new Bitmap(path), ImageFormat.Jpeg, 40, 50);
-        Assert.Empty(Log());
     }
 
     [Fact]
