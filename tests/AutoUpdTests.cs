@@ -189,6 +189,19 @@ public class AutoUpdTests : IDisposable
     }
 
     [Fact]
+    public void WithoutTheLogFolderEachLineFailsInABoxAndTheUpdateGoesOn()
+    {
+        Directory.Delete(Path.Combine(appData, "Log"));
+        Directory.CreateDirectory(Path.Combine(install, "Temp"));
+        File.Copy(zip, Path.Combine(install, "Temp", "WebcafeUpdate.zip"));
+        Start(useDownloaded);
+        Press("OK", "Return");
+        Press("Yes", "Tab space");
+        Press("OK", "Return");
+        Assert.True(updater.WaitForExit(30000));
+    }
+
+    [Fact]
     public void WhileWebcafeserverRunsCancelEndsTheUpdate()
     {
         Process webcafeserver = Sleeper("Webcafeserver");

@@ -233,7 +233,7 @@ namespace AutoUpdate
             catch (Exception oErr)
             {
                 ExtractSuccess = false;
-                ActivityLog("Error - ExtractZipThread - " + oErr.Message);
+                Invoke(new Action<string>(ActivityLog), "Error - ExtractZipThread - " + oErr.Message);
             }
         }
 
@@ -379,7 +379,7 @@ namespace AutoUpdate
 
         public void ActivityLog(string strLog)
         {
-            TextWriter tw = new StreamWriter(AppdataPath + @"\Log\" + "AutpUpdateLog" + String.Format("{0:dd-MM-yyyy}", DateTime.Now) + ".log", true);             
+            TextWriter tw = null;
             
             try
             {
@@ -387,6 +387,7 @@ namespace AutoUpdate
                 strLog = "[" + DateTime.Now + "] - " +  strLog; 
 
                 txtLog.Text = txtLog.Text + strLog + Environment.NewLine;
+                tw = new StreamWriter(AppdataPath + @"\Log\" + "AutpUpdateLog" + String.Format("{0:dd-MM-yyyy}", DateTime.Now) + ".log", true);             
                 tw.WriteLine(strLog);
                 tw.Close();
             }
@@ -396,7 +397,8 @@ namespace AutoUpdate
             }
             finally
             {
-                tw.Close();
+                if (tw != null)
+                    tw.Close();
                
             }
         }
