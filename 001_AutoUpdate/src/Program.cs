@@ -75,6 +75,8 @@ namespace AutoUpdate
             }
             finally
             {
+                if (workerCon != null)
+                    workerCon.Close();
                 command = null;
                 workerCon = null;
             }
