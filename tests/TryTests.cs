@@ -36,12 +36,16 @@ public class TryTests : IDisposable
         return path;
     }
 
-    void RunTry(string input)
+    int RunTry(string input)
     {
-        ProcessStartInfo start = new ProcessStartInfo("mono", "Try.exe \"" + input + "\"") { WorkingDirectory = dir, UseShellExecute = false };
+        ProcessStartInfo start = new ProcessStartInfo("mono", "Try.exe \"" + input + "\"") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
         start.EnvironmentVariables["MONO_IOMAP"] = "all";
         using (Process process = Process.Start(start))
+        {
+            process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            return process.ExitCode;
+        }
     }
 
     static void AssertImage(Bitmap image, ImageFormat format, int width, int height)
@@ -101,6 +105,13 @@ public class TryTests : IDisposable
         Assert.Equal(2, log.Length);
         Assert.Contains("Error in Void ConvertToJPG", log[0]);
         Assert.Contains("Error in Void Main", log[1]);
+    }
+
+    [Fact]
+    public void WithoutTheLogFolderAnErrorEndsWithoutACrash()
+    {
+        Directory.Delete(Path.Combine(dir, "Log"));
+        Assert.Equal(0, RunTry(Path.Combine(dir, "missing.png") + "|40|30|2"));
     }
 
     [Fact]

@@ -77,9 +77,10 @@ namespace Try
         {
             // There is one log file per day, named with day-month-year, in a Log folder beside the
             // executable.
-            TextWriter tw = new StreamWriter(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log\\JSE-" + string.Format("{0:dd-MM-yyyy}", DateTime.Now) + ".log", true);
+            TextWriter tw = null;
             try
             {
+                tw = new StreamWriter(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log\\JSE-" + string.Format("{0:dd-MM-yyyy}", DateTime.Now) + ".log", true);
                 strLog = "[" + DateTime.Now + "] - " + strLog;
                 tw.WriteLine(strLog);
             }
@@ -89,7 +90,8 @@ namespace Try
             }
             finally
             {
-                tw.Close();
+                if (tw != null)
+                    tw.Close();
             }
         }
     }
