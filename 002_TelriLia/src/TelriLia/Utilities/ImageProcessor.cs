@@ -12,9 +12,15 @@ namespace TelriLia.Utilities
     {
         public static void ConvertImage(Stream input, ImageFormat format, Int32 newWidth, Int32 newHeight, string filename)
         {
-            Image picture = Image.FromStream(input);
+            // An image reads its stream for as long as it lives, so it is made from a copy; the input
+            // is closed at once, which lets the file it came from be saved over.
+            MemoryStream source = new MemoryStream();
+            input.CopyTo(source);
+            source.Position = 0;
+            Image picture = Image.FromStream(source);
             input.Close();
             ConvertImage(picture, format, newWidth, newHeight, filename);
+            picture.Dispose();
         }
 
         public static MemoryStream ConvertImage(Image image, ImageFormat format, Int32 newWidth, Int32 newHeight, string filename)
@@ -37,12 +43,14 @@ namespace TelriLia.Utilities
             Rectangle rect = new Rectangle(0, 0, newWidth, newHeight);
 
             graph.DrawImage(image, rect);
+            graph.Dispose();
 
             MemoryStream imageStream = new MemoryStream();
 
             // This saves over the file name passed in, replacing the source.
             newImage.Save(filename, format);
             newImage.Save(imageStream, format);
+            newImage.Dispose();
             imageStream.Position = 0;
 
             return imageStream;
