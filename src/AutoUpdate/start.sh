@@ -5,11 +5,11 @@
 # 127.0.0.1 and runs the updater on the display there is, or under xvfb-run where there is none.
 # Usage: start.sh [folder] (a new temporary one by default); VERSION and PORT may be set.
 set -eu
-root=$(cd "$(dirname "$0")/.." && pwd)
+root=$(cd "$(dirname "$0")/../.." && pwd)
 dir=${1:-$(mktemp -d)}
 port=${PORT:-8765}
 mkdir -p "$dir/install" "$dir/appdata/Log" "$dir/www" "$dir/update"
-cp -r "$root/001_AutoUpdate/src/bin/Debug/net48/." "$dir/install/"
+cp -r "$root/src/AutoUpdate/bin/Debug/net48/." "$dir/install/"
 rm -f "$dir/install/Webcafe.mdb"
 sqlite3 "$dir/install/Webcafe.mdb" < "$root/stubs/schema.sql"
 cp "$root/stubs/ProductStandIn/bin/Debug/net48/Update.exe" "$dir/update/Update.exe"
