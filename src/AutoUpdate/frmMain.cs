@@ -46,33 +46,28 @@ namespace AutoUpdate
 
             #region temp folder create
 
-            blnIsCommandLine = Directory.Exists(TempFolderPath);
-            
-
-            if (blnIsCommandLine == false)
+            if (Directory.Exists(TempFolderPath) == false)
                 Directory.CreateDirectory(TempFolderPath);
 
             #endregion 
 
             #region Receive, Process and validate received values
 
-            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[0].ToString());
-            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[1].ToString());
-            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[2].ToString());
-            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[3].ToString());
+            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[0]);
+            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[1]);
+            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[2]);
+            ProcessReceivedData(System.Environment.GetCommandLineArgs()[1].Split('|')[3]);
             
             #endregion
 
             #region connect to database
 
-            blnIsCommandLine = Program.OpenThisDatabase();
-            if (blnIsCommandLine == false)
+            if (Program.OpenThisDatabase() == false)
                 ActivityLog("Autoupdate - frmMain_Load - Database connection failed..");
             #endregion
             
             #region download update
-            blnIsCommandLine = UseDownloadedVersion;
-            if (blnIsCommandLine == true)
+            if (UseDownloadedVersion == true)
             {
                 ActivityLog("Installing downloaded version..");
                 AskNInstallUpdates();
@@ -88,8 +83,8 @@ namespace AutoUpdate
         void ProcessReceivedData(string strData)
         {
             string strVar, strValue;
-            strVar = strData.Split(',')[0].ToString();
-            strValue = strData.Split(',')[1].ToString();
+            strVar = strData.Split(',')[0];
+            strValue = strData.Split(',')[1];
             
             switch (strVar)
             { 
@@ -314,8 +309,8 @@ namespace AutoUpdate
         {
             try
             {
-                Process[] retdd = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(ProcessName));
-                foreach (Process proc in retdd)
+                Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(ProcessName));
+                foreach (Process proc in processes)
                 {
                     proc.Kill();
                 }
@@ -335,7 +330,7 @@ namespace AutoUpdate
 
             foreach (Process pr in pProcess)
             {
-                if (String.Compare(pr.ProcessName.ToString(), "Webcafeserver", true) == 0) 
+                if (String.Compare(pr.ProcessName, "Webcafeserver", true) == 0) 
                 {
                     return true;
                 }                                
