@@ -65,7 +65,7 @@ namespace AutoUpdate
                 if (parameters != null)
                     command.Parameters.AddRange(parameters);
                 count = command.ExecuteNonQuery();
-                workerCon.Close(); ;
+                workerCon.Close();
                 return count;
             }
             catch (Exception ex)

@@ -58,7 +58,7 @@ namespace TelriLia.Utilities
 
         public static void ConvertImage(string fileName, ImageFormat format, Int32 newWidth, Int32 newHeight)
         {
-            using (StreamReader sr = new StreamReader(@fileName))
+            using (StreamReader sr = new StreamReader(fileName))
             {
                 ConvertImage(sr.BaseStream, format, newWidth, newHeight, fileName);
             }
