@@ -46,11 +46,11 @@ namespace TelriLia.Utilities
             graph.Dispose();
 
             MemoryStream imageStream = new MemoryStream();
-
-            // This saves over the file name passed in, replacing the source.
-            newImage.Save(filename, format);
             newImage.Save(imageStream, format);
             newImage.Dispose();
+
+            // This saves over the file name passed in, replacing the source.
+            File.WriteAllBytes(filename, imageStream.ToArray());
             imageStream.Position = 0;
 
             return imageStream;
